@@ -11,6 +11,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Il2CppSLZ.Marrow;
 
+[assembly: MelonInfo(typeof(TeleportToMapMod.Main), "TeleportToMap", "1.0.0")]
+
 namespace TeleportToMapMod
 {
     /// <summary>
