@@ -64,17 +64,13 @@ namespace BoneLib.BoneMenu
     {
         private readonly Action<string> _action;
 
-        public string Value { get; private set; }
-
-        public StringElement(string name, Color color, string startValue, Action<string> action) : base(name, color)
+        public StringElement(string name, Color color, Action<string> action) : base(name, color)
         {
-            Value = startValue;
             _action = action;
         }
 
         public void Enter(string text)
         {
-            Value = text;
             _action(text);
         }
     }
@@ -102,7 +98,7 @@ namespace BoneLib.BoneMenu
 
         public StringElement CreateString(string name, Color color, string startValue, Action<string> action)
         {
-            return Add(new StringElement(name, color, startValue, action));
+            return Add(new StringElement(name, color, action));
         }
 
         private T Add<T>(T element) where T : Element
