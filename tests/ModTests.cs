@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text.Json;
 using BoneLib;
@@ -26,7 +27,7 @@ namespace TeleportToMapTests
             {
                 Directory.Delete("UserData", true);
             }
-            System.Console.SetOut(_output);
+            Console.SetOut(_output);
             Program.LoadMod("InitScene");
             _labelsAfterLoad = Label("1.1") + " | " + Label("1.2.2") + " | " + Label("1.3.1");
         }
