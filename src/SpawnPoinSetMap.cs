@@ -306,11 +306,11 @@ namespace TeleportToMapMod
             {
                 // Each lambda captures its own copy of the index. Capturing the loop variable
                 // directly would make every button see the value left after the loop ends.
-                int pIndex = i;
+                int presetIndex = i;
                 FunctionElement elem = _presetsPage.CreateFunction(
-                    $"Preset {pIndex + 1}",
+                    $"Preset {presetIndex + 1}",
                     Color.white,
-                    () => SelectPreset(pIndex)
+                    () => SelectPreset(presetIndex)
                 );
                 _presetSelectButtons.Add(elem);
             }
@@ -381,9 +381,9 @@ namespace TeleportToMapMod
             _statusElements.Clear();
             _pointSlotHeaders.Clear();
 
-            for (int x = 0; x < MaxPoints; x++)
+            for (int i = 0; i < MaxPoints; i++)
             {
-                int index = x;
+                int index = i;
 
                 Page slotPage = _configPage.CreatePage($"Slot {index + 1}: Point {index + 1}", Color.yellow);
 
@@ -421,9 +421,8 @@ namespace TeleportToMapMod
                 Page presetNamePage = slotPage.CreatePage("Quick Name Presets", Color.gray);
                 // The same ten names are created under every slot's sub-page.
                 string[] quickNames = { "Base", "Roof", "Sniper", "Spawn", "Arena", "Secret", "Armory", "Entrance", "Center", "High Ground" };
-                foreach (string nm in quickNames)
+                foreach (string chosenName in quickNames)
                 {
-                    string chosenName = nm;
                     presetNamePage.CreateFunction(
                         chosenName,
                         Color.white,
@@ -574,14 +573,14 @@ namespace TeleportToMapMod
             Vector3 forward = Vector3.forward;
             if (Player.PhysicsRig != null && Player.PhysicsRig.m_head != null)
             {
-                Vector3 hf = Player.PhysicsRig.m_head.forward;
+                Vector3 headForward = Player.PhysicsRig.m_head.forward;
                 // The facing is flattened onto the horizontal plane so that looking up or down
                 // never tilts the teleport facing. If the head points almost straight up or down,
                 // the flattened vector is nearly zero and the default forward is kept.
-                hf.y = 0f;
-                if (hf.sqrMagnitude > 0.01f)
+                headForward.y = 0f;
+                if (headForward.sqrMagnitude > 0.01f)
                 {
-                    forward = hf.normalized;
+                    forward = headForward.normalized;
                 }
             }
             else
