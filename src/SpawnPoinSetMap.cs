@@ -58,7 +58,7 @@ namespace TeleportToMapMod
         {
             Name = name;
             Points = new List<SpawnPointData>();
-            for (int i = 1; i <= 10; i++)
+            for (int i = 1; i <= Main.MaxPoints; i++)
             {
                 Points.Add(new SpawnPointData(i));
             }
@@ -112,7 +112,7 @@ namespace TeleportToMapMod
 
     public class Main : MelonMod
     {
-        private const int MaxPoints = 10;
+        internal const int MaxPoints = 10;
         private const int MaxPresets = 8;
 
         private static MapStorage _currentMapStorage = new MapStorage("DefaultMap", "Default Map");
